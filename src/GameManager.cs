@@ -82,7 +82,7 @@ public class GameManager : MonoBehaviour
         }
         //Camera
         cam.transform.position = Vector3.Lerp(cam.transform.position, GetStage().camPosition, camSpeed * Time.deltaTime);
-        if (Vector3.Distance(transform.position, GetStage().camPosition) < 0.01f)
+        if (Vector3.Distance(cam.transform.position, GetStage().camPosition) < 0.01f)
         {
             cam.transform.position = GetStage().camPosition;
         }

@@ -27,7 +27,6 @@ namespace UnityEngine
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3
@@ -336,19 +335,19 @@ namespace UnityEngine
 
     public enum ForceMode2D { Force }
 
+    // A mass of 1: a force adds force * deltaTime to the velocity.
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float mass = 1f, gravityScale = 1f;
-        public void AddForce(Vector2 force, ForceMode2D mode) => velocity += force / mass * Time.deltaTime;
+        public void AddForce(Vector2 force, ForceMode2D mode) => velocity += force * Time.deltaTime;
     }
 
     // An axis-aligned box.
     public class Collider2D : Component
     {
-        public Vector2 size = new Vector2(1, 1), offset;
+        public Vector2 size = new Vector2(1, 1);
         public bool isTrigger;
-        internal Vector2 center => (Vector2)transform.position + offset;
+        internal Vector2 center => transform.position;
         internal Rigidbody2D body => GetComponentInParent<Rigidbody2D>();
 
         // Touching is not overlapping: the boxes must reach into each other by more than a hair.
@@ -509,7 +508,7 @@ namespace UnityEngine
         {
             foreach (Rigidbody2D body in Live<Rigidbody2D>())
             {
-                body.velocity += Physics2D.gravity * body.gravityScale * Time.deltaTime;
+                body.velocity += Physics2D.gravity * Time.deltaTime;
                 Move(body, Vector2.right);
                 Move(body, Vector2.up);
             }
