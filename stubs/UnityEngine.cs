@@ -192,7 +192,7 @@ namespace UnityEngine
             return copy;
         }
 
-        // The object gets no more messages from then on, and is removed at the end of that frame.
+        // From t seconds on the object gets no more messages; it is removed at the end of that frame.
         public static void Destroy(GameObject obj, float t = 0f) => obj.destroyAt = Math.Min(obj.destroyAt, Time.time + t);
 
         public static void DontDestroyOnLoad(Object target) => ((target as Component)?.gameObject ?? (GameObject)target).keep = true;
