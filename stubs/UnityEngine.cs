@@ -506,13 +506,13 @@ namespace UnityEngine
 
         static void Physics()
         {
+            List<Collider2D> colliders = Live<Collider2D>();
             foreach (Rigidbody2D body in Live<Rigidbody2D>())
             {
                 body.velocity += Physics2D.gravity * Time.deltaTime;
-                Move(body, Vector2.right);
-                Move(body, Vector2.up);
+                Move(body, Vector2.right, colliders);
+                Move(body, Vector2.up, colliders);
             }
-            List<Collider2D> colliders = Live<Collider2D>();
             HashSet<(Collider2D, Collider2D)> now = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < colliders.Count; i++)
             {
@@ -532,14 +532,14 @@ namespace UnityEngine
         }
 
         // Moves the body along one axis by its velocity, and stops it against the solid colliders of others.
-        static void Move(Rigidbody2D body, Vector2 axis)
+        static void Move(Rigidbody2D body, Vector2 axis, List<Collider2D> colliders)
         {
             float speed = Dot(body.velocity, axis);
             if (speed == 0) return;
             body.transform.position += (Vector3)(axis * speed * Time.deltaTime);
             foreach (Collider2D own in body.gameObject.components.OfType<Collider2D>().Where(c => !c.isTrigger))
             {
-                foreach (Collider2D other in Live<Collider2D>().Where(c => !c.isTrigger && c.body != body && own.Overlaps(c.center, c.size)))
+                foreach (Collider2D other in colliders.Where(c => !c.isTrigger && c.body != body && own.Overlaps(c.center, c.size)))
                 {
                     float shift = Dot(other.center - own.center, axis) - Math.Sign(speed) * Dot(own.size + other.size, axis) / 2;
                     body.transform.position += (Vector3)(axis * shift);
