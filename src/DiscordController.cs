@@ -129,18 +129,21 @@ public class DiscordController : MonoBehaviour
                 Debug.LogError("Erreur lors de l'effacement de la Rich Presence");
             }
 
-            // The SDK fires this callback only through RunCallbacks in Update, so the wait depends
-            // on Update still running.
             isCallbackFinished = true;
         });
 
         // On attend le final du callback
-        yield return new WaitUntil(() => isCallbackFinished);
+        // No frame runs after quit, so the SDK's callbacks are pumped here, not by Update.
+        while (!isCallbackFinished) discord.RunCallbacks();
     }
 
     private void OnApplicationQuit()
     {
-        StartCoroutine(ClearAndDispose());
+        // No frame runs after quit, so the routine is stepped here to its end.
+        IEnumerator clearAndDispose = ClearAndDispose();
+        while (clearAndDispose.MoveNext())
+        {
+        }
     }
 
     private IEnumerator ClearAndDispose()

@@ -36,7 +36,7 @@ namespace Discord
         public Discord(long clientId, ulong flags) { }
         public ActivityManager GetActivityManager() => activityManager;
         public void RunCallbacks() => activityManager.Answer();
-        public void Dispose() { }
+        public void Dispose() => Console.WriteLine("discord disconnected");
     }
 
     public class ActivityManager

@@ -314,17 +314,11 @@ namespace UnityEngine
         // Advances to the next yield unless what it waits for is not there yet; true once it has ended.
         internal bool Step()
         {
-            if (wait is WaitUntil w && !w.predicate() || wait is Coroutine c && !c.done) return false;
+            if (wait is Coroutine c && !c.done) return false;
             if (routine.MoveNext()) wait = routine.Current;
             else done = true;
             return done;
         }
-    }
-
-    public class WaitUntil
-    {
-        internal Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
     }
 
     public class Camera : Component

@@ -272,6 +272,7 @@ public class GameTests
             Assert.Equal(2, Count("discord presence:"));
             Application.Quit();
             Assert.Null(ActivityManager.presence);
+            Assert.EndsWith("Rich Presence effacé !\ndiscord disconnected\n", Printed);
         }
         finally
         {
