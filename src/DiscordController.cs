@@ -36,7 +36,7 @@ public class DiscordController : MonoBehaviour
     {
         SceneManager.sceneLoaded += OnSceneLoaded;
         // Unix seconds, used as the activity start so the shown elapsed time counts from launch.
-        gameStartTimestamp = (long) GetCurrentTimestamp();
+        gameStartTimestamp = GetCurrentTimestamp();
         InitializeDiscord();
     }
 
