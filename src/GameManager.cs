@@ -101,13 +101,13 @@ public class GameManager : MonoBehaviour
         int minutes, seconds;
         if (rounded)
         {
-            int seconds1 = Mathf.RoundToInt(timeFloat);
+            int roundedSeconds = Mathf.RoundToInt(timeFloat);
             // Rounded mode snaps down to a multiple of 5 seconds, e.g. 83.6 s rounds to 84, snaps
             // to 80 and shows "01:20.00".
-            int seconds10 = seconds1 - (seconds1 % 5);
+            int snappedSeconds = roundedSeconds - (roundedSeconds % 5);
 
-            minutes = seconds10 / 60;
-            seconds = seconds10 % 60;
+            minutes = snappedSeconds / 60;
+            seconds = snappedSeconds % 60;
             return $"{minutes:00}:{seconds:00}.00";
         }
 
