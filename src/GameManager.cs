@@ -133,7 +133,7 @@ public class GameManager : MonoBehaviour
         cookies++;
         // Cookie icons are lit in pickup order, so the icon list must already hold at least as
         // many entries as cookies collected.
-        cookiesIns[cookies - 1].color = new Color(1, 1, 1, 1);
+        cookiesIns[cookies - 1].color = Color.white;
     }
 
     /// <summary>

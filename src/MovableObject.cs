@@ -49,7 +49,7 @@ public class MovableObject : MonoBehaviour
                 if (CheckWalls(0.6f))
                 {
                     canMove = false;
-                    targetPosition += new Vector2(1, 0);
+                    targetPosition += Vector2.right;
                 }
                 leftPush.Play();
             }
@@ -58,7 +58,7 @@ public class MovableObject : MonoBehaviour
                 if (CheckWalls(-0.6f))
                 {
                     canMove = false;
-                    targetPosition += new Vector2(-1, 0);
+                    targetPosition += Vector2.left;
                 }
                 rightPush.Play();
             }

@@ -20,6 +20,7 @@ namespace UnityEngine
         public static Vector2 up => new Vector2(0, 1);
         public static Vector2 down => new Vector2(0, -1);
         public static Vector2 right => new Vector2(1, 0);
+        public static Vector2 left => new Vector2(-1, 0);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
@@ -50,6 +51,7 @@ namespace UnityEngine
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
+        public static Color white => new Color(1, 1, 1);
         public static Color green => new Color(0, 1, 0);
         public static Color red => new Color(1, 0, 0);
         public static Color Lerp(Color a, Color b, float t)
