@@ -13,20 +13,20 @@ public class AudioManager : MonoBehaviour
     {
         // Whichever instance wakes last becomes Instance.
         Instance = this;
-        foreach (Sound i in sounds)
+        foreach (Sound sound in sounds)
         {
             // On lui ajoute un AudioSource et charge le script Sounds
-            i.source = gameObject.AddComponent<AudioSource>();
+            sound.source = gameObject.AddComponent<AudioSource>();
             
             // Ajustement [pour chaque script Sounds] de l'AudioSource
-            i.source.playOnAwake = false; // sinon il fait du bruit au démarrage (sauf quand 'looping' est activé)
+            sound.source.playOnAwake = false; // sinon il fait du bruit au démarrage (sauf quand 'looping' est activé)
             
             // Settings are copied once at wake, so later edits to a Sound's volume, pitch or loop
             // do not reach its source.
-            i.source.clip = i.clip;
-            i.source.volume = i.volume;
-            i.source.pitch = i.pitch;
-            i.source.loop = i.loop;
+            sound.source.clip = sound.clip;
+            sound.source.volume = sound.volume;
+            sound.source.pitch = sound.pitch;
+            sound.source.loop = sound.loop;
         }
     }
 
